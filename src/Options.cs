@@ -28,11 +28,7 @@ namespace model_reader
         [Option('h', "hidden", Required = false, HelpText = "Hide Solidworks window", Default = "true")]
         public string Hidden { get; set; }
 
-        /// <summary>
-        /// This shares the short name 't' with Target, so a single-letter 't' switch cannot reach
-        /// both options.
-        /// </summary>
-        [Option('t', "tree", Required = false, HelpText = "Dump Model Tree Data", Default = "false")]
+        [Option("tree", Required = false, HelpText = "Dump Model Tree Data", Default = "false")]
         public string Tree { get; set; }
 
         /// <summary>
