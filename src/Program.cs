@@ -659,11 +659,11 @@ namespace model_reader
                                 Console.WriteLine("<<Error::Unable to retrieve property: " + prop.Name + " >>");
                                 continue;
                             }
-                            // File-level properties create columns but never write values, so they
-                            // appear only as empty columns unless a configuration property with
-                            // the same name filled them.
+                            // A configuration property of the same name keeps its value over the
+                            // file-level one.
                             DataColumn c = dt.Columns[prop.Name];
                             if (c == null) { c = dt.Columns.Add(prop.Name); }
+                            if (r1.IsNull(c)) { r1[c] = prop.Value; }
                         }
                         catch
                         {
