@@ -461,9 +461,9 @@ namespace model_reader
 
         static private Tree TreeMeta(ModelDoc2 swModel, Options options)
         {
-            // Writes next to the table output. For "out.json", the tree goes to "out.tree.json"; a
-            // target without ".json" is overwritten by the tree.
-            string _target = options.Target.Replace(".json", ".tree.json");
+            // Writes next to the table output, with its extension changed: "out.json", "out" and
+            // "out.txt" all give "out.tree.json".
+            string _target = Path.ChangeExtension(options.Target, ".tree.json");
             var assembly = (AssemblyDoc)swModel;
             AssemblyData assemblyData = GetAssemblyData(assembly);
 
