@@ -441,7 +441,7 @@ namespace model_reader
                 root.activeConfiguration = config.Name;
 
                 var childList = new List<TreeItem>();
-                var components = (object[])assembly.GetComponents(false);
+                var components = (object[])assembly.GetComponents(true);
                 TraverseComponents(components, childList, options);
                 root.Children = childList;
             }
