@@ -59,7 +59,7 @@ namespace Xarial.XCad.Documents
         /// </summary>
         public static IEnumerable<SwComponent> Flatten(this IEnumerable<SwComponent> components)
         {
-            return components.SelectMany(c => c.Children.Flatten().Prepend(c));
+            return Component2.Flatten(components.Select(c => c.Component)).Select(c => new SwComponent(c));
         }
     }
 }
@@ -135,18 +135,17 @@ namespace Xarial.XCad.SolidWorks.Documents
 
     public class SwComponent
     {
-        private readonly Component2 component;
+        internal readonly Component2 Component;
 
         internal SwComponent(Component2 component)
         {
-            this.component = component;
+            Component = component;
         }
 
-        public string Name => component.Name2;
-        public string Path => component.GetPathName();
-        internal IEnumerable<SwComponent> Children => component.Children.Select(c => new SwComponent(c));
+        public string Name => Component.Name2;
+        public string Path => Component.GetPathName();
 
-        public IXDocument3D Document => component.GetModelDoc2() is ModelDoc2 model
+        public IXDocument3D Document => Component.GetModelDoc2() is ModelDoc2 model
             ? SwDocument.Of(model)
             : new SwDocument(null, Path);
     }
