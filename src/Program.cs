@@ -296,27 +296,20 @@ namespace model_reader
 
 
         /// <summary>
-        /// Produces a flat list of components at every depth. The DataTable created for each
-        /// component is never read.
+        /// Produces a flat list of components at every depth.
         /// </summary>
         public static AssemblyData GetAssemblyData(AssemblyDoc swAssembly)
         {
             var assemblyData = new AssemblyData();
             
-
-            ModelDoc2 doc = (ModelDoc2)swAssembly;
-            
             var components = (object[])swAssembly.GetComponents(false);
-            foreach (var _c in components)
+            foreach (Component2 c in components)
             {
-                DataTable dt = new DataTable();
-                dt.Columns.Add("File Path");
-                var c = (Component2)_c;
                 var data = new ComponentData
                 {
-                    Name = ((Component2)_c).Name2,
-                    Path = ((Component2)_c).GetPathName(),
-                    IsSuppressed = ((Component2)_c).IsSuppressed()
+                    Name = c.Name2,
+                    Path = c.GetPathName(),
+                    IsSuppressed = c.IsSuppressed()
                 };
                 assemblyData.Components.Add(data);
             }
