@@ -163,16 +163,16 @@ namespace model_reader
         /// Returns null when the box is missing or DBNull, or when an exception is thrown. An empty
         /// dictionary means the array did not have six values.
         /// </summary>
-        public static Dictionary<string, double> GetBoundingBox(Component2 modelDoc)
+        public static Dictionary<string, double> GetBoundingBox(Component2 component)
         {
-            if (modelDoc == null)
+            if (component == null)
                 return null;
             try
             {
                 var boundingBox = new Dictionary<string, double>();
 
                 // Retrieve the bounding box for the body
-                var bbox = modelDoc.GetBox(false, false);
+                var bbox = component.GetBox(false, false);
                 if (bbox != null && !DBNull.Value.Equals(bbox))
                 {
                     // The array is laid out as min corner then max corner: x, y, z, x, y, z.
@@ -183,18 +183,18 @@ namespace model_reader
                         return boundingBox;
                     }
 
-                    boundingBox["MinX"] = (double)bounds[0];
-                    boundingBox["MinY"] = (double)bounds[1];
-                    boundingBox["MinZ"] = (double)bounds[2];
-                    boundingBox["MaxX"] = (double)bounds[3];
-                    boundingBox["MaxY"] = (double)bounds[4];
-                    boundingBox["MaxZ"] = (double)bounds[5];
+                    boundingBox["MinX"] = bounds[0];
+                    boundingBox["MinY"] = bounds[1];
+                    boundingBox["MinZ"] = bounds[2];
+                    boundingBox["MaxX"] = bounds[3];
+                    boundingBox["MaxY"] = bounds[4];
+                    boundingBox["MaxZ"] = bounds[5];
                     return boundingBox;
                 }
             }
             catch (Exception e)
             {
-                Console.WriteLine($"Error retrieving bounding box: {modelDoc.GetPathName()} : {e.Message}");
+                Console.WriteLine($"Error retrieving bounding box: {component.GetPathName()} : {e.Message}");
             }
             return null;
         }
