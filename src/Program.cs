@@ -87,22 +87,21 @@ namespace model_reader
             var states = new Dictionary<string, string>();
             try
             {
-                ModelDocExtension thedocExt = null;
-                thedocExt = modelDoc.Extension;
-                var wrongs = thedocExt.GetWhatsWrongCount();
+                var docExt = modelDoc.Extension;
+                var wrongs = docExt.GetWhatsWrongCount();
                 if (wrongs > 0)
                 {
-                    var result = thedocExt.GetWhatsWrong(out object Features, out object ErrorCodes, out object useNew);
+                    var result = docExt.GetWhatsWrong(out object Features, out object ErrorCodes, out object Warnings);
 
                     var features = (object[])Features;
                     var errors = (int[])ErrorCodes;
-                    var news = (bool[])useNew;
+                    var warnings = (bool[])Warnings;
 
                     // Errors and warnings are joined with spaces, so the n-th entry in each list
                     // belongs to the n-th feature.
-                    states["wrong"] = wrongs.ToString() ?? "";
+                    states["wrong"] = wrongs.ToString();
                     states["errors"] = string.Join(" ", errors);
-                    states["warnings"] = string.Join(" ", news);
+                    states["warnings"] = string.Join(" ", warnings);
 
                     var feats = new List<string>();
                     for (int i = 0; i < features.Length; i++)
@@ -210,8 +209,7 @@ namespace model_reader
             Dictionary<string, double> equations = new Dictionary<string, double>();
             try
             {
-                EquationMgr eqMgr = null;
-                eqMgr = modelDoc.GetEquationMgr();
+                var eqMgr = modelDoc.GetEquationMgr();
 
                 int numEquations = eqMgr.GetCount();
                 for (int i = 0; i < numEquations; i++)
