@@ -331,7 +331,7 @@ namespace model_reader
                     var v = swCPM.Get(tmp).ToString();
                     string resolvedVal = "";
                     string valOut = "";
-                    bool wasResolved = swCPM.Get4(tmp, false, out valOut, out resolvedVal);
+                    swCPM.Get4(tmp, false, out valOut, out resolvedVal);
                     // Add throws on a duplicate name, and that exception surfaces in the caller's
                     // catch.
                     _p.Add(tmp, resolvedVal);
@@ -351,14 +351,11 @@ namespace model_reader
             Dictionary<string, Dictionary<string, string>> _p = new Dictionary<string, Dictionary<string, string>>();
             try
             {
-                var _configs = new List<string>();
-                ConfigurationManager swConfigMgr;
                 object[] configNames;
                 string configName;
                 Configuration _config;
 
-                swConfigMgr = swModel.ConfigurationManager as ConfigurationManager;
-                configNames = (object[])swModel.GetConfigurationNames() as object[];
+                configNames = (object[])swModel.GetConfigurationNames();
 
                 foreach (var _n in configNames)
                 {
@@ -377,24 +374,20 @@ namespace model_reader
 
             try
             {
-                bool include_configs = true;
-                if (include_configs)
+                var swCustProps = swModel.Extension.get_CustomPropertyManager("");
+                var data = (string[])swCustProps.GetNames();
+                if (data != null)
                 {
-                    var swCustProps = swModel.Extension.get_CustomPropertyManager("");
-                    var data = (string[])swCustProps.GetNames();
-                    if (data != null)
+                    Dictionary<string, string> cprop = new Dictionary<string, string>();
+                    // Add throws if a configuration is named "Global"; the properties gathered
+                    // so far are still returned.
+                    _p.Add("Global", cprop);
+                    foreach (var _n in data)
                     {
-                        Dictionary<string, string> cprop = new Dictionary<string, string>();
-                        // Add throws if a configuration is named "Global"; the properties gathered
-                        // so far are still returned.
-                        _p.Add("Global", cprop);
-                        foreach (var _n in data)
-                        {
-                            var tmp = _n.ToString();
-                            var v = swCustProps.Get(tmp).ToString();
-                            cprop.Add(tmp, v);
+                        var tmp = _n.ToString();
+                        var v = swCustProps.Get(tmp).ToString();
+                        cprop.Add(tmp, v);
 
-                        }
                     }
                 }
             }
