@@ -527,21 +527,18 @@ namespace model_reader
 
         private static void Run(Options options)
         {
-            var swv = options.swv;
-
             // The numeric version from the options is cast directly to SwVersion_e, so the value
             // must match one of its members.
-            var app = SwApplicationFactory.Create((Xarial.XCad.SolidWorks.Enums.SwVersion_e)swv, Xarial.XCad.Enums.ApplicationState_e.Background);
+            var app = SwApplicationFactory.Create((Xarial.XCad.SolidWorks.Enums.SwVersion_e)options.swv, Xarial.XCad.Enums.ApplicationState_e.Background);
             try
             {
                 string _src = options.Source;
                 string _target = options.Target;
-                var src_path = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location));
 
                 // open the document
 
-                var openedComponent = (Xarial.XCad.SolidWorks.Documents.ISwDocument)app.Documents.Open(_src, (DocumentState_e)(options.flags));
-                var model = (ModelDoc2)openedComponent.Model;
+                var openedDocument = (Xarial.XCad.SolidWorks.Documents.ISwDocument)app.Documents.Open(_src, (DocumentState_e)options.flags);
+                var model = (ModelDoc2)openedDocument.Model;
                 
 
                 // If the configuration switch fails, only a warning is printed, and export
@@ -561,7 +558,7 @@ namespace model_reader
                 DataTable dt = new DataTable();
                 dt.Columns.Add("File Path");
 
-                var asm_ = (Xarial.XCad.Documents.IXAssembly)openedComponent;
+                var asm_ = (Xarial.XCad.Documents.IXAssembly)openedDocument;
                 // Only components of the active configuration are read. The command-line
                 // Configuration affects this only if ShowConfiguration2 succeeded.
                 var _all_components = asm_.Configurations.Active.Components;
@@ -671,7 +668,7 @@ namespace model_reader
                 // The tree is written after the table and before the document closes, because it
                 // reads from the still-open model.
                 TreeMeta(model, options);
-                openedComponent.Close();
+                openedDocument.Close();
                 app.Close();
 
             }
