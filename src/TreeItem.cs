@@ -1,8 +1,5 @@
-using SolidWorks.Interop.sldworks;
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using static model_reader.Program;
 
 namespace model_reader
 {
