@@ -1,6 +1,7 @@
 using CommandLine;
 using System;
 using Xarial.XCad.Documents.Enums;
+using Xarial.XCad.SolidWorks.Enums;
 
 namespace model_reader
 {
@@ -35,10 +36,10 @@ namespace model_reader
         /// The default combines the Silent and ReadOnly open flags; Run casts this integer back to
         /// DocumentState_e when it opens the document.
         /// </summary>
-        [Option('f', "flags", Required = false, HelpText = "Document Open Flags", Default = (DocumentState_e)(DocumentState_e.Silent | DocumentState_e.ReadOnly))]
+        [Option('f', "flags", Required = false, HelpText = "Document Open Flags", Default = DocumentState_e.Silent | DocumentState_e.ReadOnly)]
         public int flags { get; set; }
 
-        [Option("swv", Required = false, HelpText = "Solidworks version, 30=2022", Default = 32)]
+        [Option("swv", Required = false, HelpText = "Solidworks version, 30=2022", Default = (int)SwVersion_e.Sw2024)]
         public int swv { get; set; }
     }
 }
